@@ -152,7 +152,7 @@ namespace SIBAS_Application
                     sz.ReactionsPeriphery = new ObservableCollection<Reaction>(sz.Stimulus.Reactions.Where(r => r.Frequency == 1));
 
                     //теперь из списков реакций ядра и периферии исключим уже загруженные в выбранные реакции
-                    for (int i = 0; i < sz.ReactionsKernel.Count; i++)
+                    for (int i = sz.ReactionsKernel.Count - 1; i >= 0; i--)
                     {
                         foreach (var reaction in sz.ReactionsKernel_Sz)
                         {
@@ -162,7 +162,7 @@ namespace SIBAS_Application
                             }
                         }
                     }
-                    for (int i = 0; i < sz.ReactionsPeriphery.Count; i++)
+                    for (int i = sz.ReactionsPeriphery.Count - 1; i >= 0; i--)
                     {
                         foreach (var reaction in sz.ReactionsPeriphery_Sz)
                         {
