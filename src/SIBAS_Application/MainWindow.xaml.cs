@@ -851,7 +851,7 @@ namespace SIBAS_Application
         {
             if (gridName.RowDefinitions.Count > 1)
             {
-                gridName.Children.RemoveRange(2, gridName.Children.Count - 1);
+                gridName.Children.RemoveRange(2, gridName.Children.Count - 2);
                 gridName.RowDefinitions.RemoveRange(1, gridName.RowDefinitions.Count - 1);
             }
 
