@@ -79,8 +79,8 @@ namespace SIBAS_Application.Database
                 try
                 {
                     _connectionDb.Open();
-                    const string queryDescr = "SELECT * FROM stat";
-                    var cmdStimuli = new SQLiteCommand(queryDescr, _connectionDb);
+                    const string queryStat = "SELECT * FROM stat";
+                    var cmdStimuli = new SQLiteCommand(queryStat, _connectionDb);
                     var rdrStimuli = cmdStimuli.ExecuteReader();
                     while (rdrStimuli.Read())
                     {
@@ -112,24 +112,24 @@ namespace SIBAS_Application.Database
         /// Extract reaction for one stimulus, reading row by row from table "resp".
         /// </summary>
         /// <returns>An <see cref="ObservableCollection{T}"/> containing <see cref="Reaction"/>
-        /// instances, containing the extracted stimulus.</returns>
+        /// instances, containing the extracted reactions.</returns>
         public ObservableCollection<Reaction> GetDbReactions(bool isForward)
         {
             lock (_synchObject)
                 try
                 {
                     _connectionDb.Open();
-                    const string queryDescr = "SELECT * FROM resp";
-                    var cmdStimuli = new SQLiteCommand(queryDescr, _connectionDb);
-                    var rdrStimuli = cmdStimuli.ExecuteReader();
+                    const string queryResp = "SELECT * FROM resp";
+                    var cmdReactions = new SQLiteCommand(queryResp, _connectionDb);
+                    var rdrReactions = cmdReactions.ExecuteReader();
                     var reactions = new ObservableCollection<Reaction>();
-                    while (rdrStimuli.Read())
+                    while (rdrReactions.Read())
                     {
                         reactions.Add(new Reaction
                         {
-                            ReactionName = isForward ? rdrStimuli["resp"].ToString() : rdrStimuli["stim"].ToString(),
-                            Frequency = int.Parse(rdrStimuli["cnt"].ToString()),
-                            Stimulus = new Stimulus { Name = isForward ? rdrStimuli["stim"].ToString() : rdrStimuli["resp"].ToString() }
+                            ReactionName = isForward ? rdrReactions["resp"].ToString() : rdrReactions["stim"].ToString(),
+                            Frequency = int.Parse(rdrReactions["cnt"].ToString()),
+                            Stimulus = new Stimulus { Name = isForward ? rdrReactions["stim"].ToString() : rdrReactions["resp"].ToString() }
                         });
                     }
                     return reactions;
