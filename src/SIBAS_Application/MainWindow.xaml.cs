@@ -855,15 +855,15 @@ namespace SIBAS_Application
                 gridName.RowDefinitions.RemoveRange(1, gridName.RowDefinitions.Count - 1);
             }
 
-            List<int> frequncyList = (from r in reactionsList
-                                      group r by r.Frequency into grG
-                                      select grG.First()
-                                      into w
-                                      select w.Frequency).ToList();
+            List<int> frequencyList = (from r in reactionsList
+                                       group r by r.Frequency into frequencyGroup
+                                       select frequencyGroup.First()
+                                       into firstReaction
+                                       select firstReaction.Frequency).ToList();
 
-            var f = from s in frequncyList orderby s descending select s;
+            var sortedFrequencies = from s in frequencyList orderby s descending select s;
 
-            foreach (var freq in f)
+            foreach (var freq in sortedFrequencies)
             {
                 var sorted = from r in reactionsList where r.Frequency == freq orderby r.ReactionName select r;
 
