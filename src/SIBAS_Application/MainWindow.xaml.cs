@@ -90,7 +90,7 @@ namespace SIBAS_Application
                     _viewModel.SemanticZones = JsonConvert.DeserializeObject<ObservableCollection<SemanticZone>>(jsonLoaded);
                     _viewModel.LoadedJson = jsonLoaded;
                 }
-                catch (Exception exception)
+                catch (Exception)
                 {
                     MessageBox.Show(@"Не могу загрузить проект из файла """ + dlg.FileName + @""". Проверьте коррекность структуры json-файла.",
                                     @"Ошибка",
@@ -529,7 +529,7 @@ namespace SIBAS_Application
                         if (wrapPanelItem is ToggleButton)
                         {
                             if (((ToggleButton)wrapPanelItem).IsChecked.Value)
-                                selectedReactions.Add(((ToggleButton)wrapPanelItem).Uid.ToString());
+                                selectedReactions.Add(((ToggleButton)wrapPanelItem).Uid);
                         }
                     }
                 }
@@ -562,7 +562,7 @@ namespace SIBAS_Application
                         if (wrapPanelItem is ToggleButton)
                         {
                             if (((ToggleButton)wrapPanelItem).IsChecked.Value)
-                                selectedReactions.Add(((ToggleButton)wrapPanelItem).Uid.ToString());
+                                selectedReactions.Add(((ToggleButton)wrapPanelItem).Uid);
                         }
                     }
                 }
@@ -779,7 +779,7 @@ namespace SIBAS_Application
                     _viewModel.AddSzIsEnabled = true;
                     _viewModel.DeleteSzIsEnabled = true;
                 }
-                catch (Exception exception)
+                catch (Exception)
                 {
                     MessageBox.Show(@"Не могу загрузить базу данных из файла """ + dlg.FileName + @""". Проверьте коррекность структуры базы данных.",
                                     @"Ошибка",
